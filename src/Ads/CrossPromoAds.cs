@@ -1,0 +1,73 @@
+using Game.UI;
+using UnityEngine;
+using Utility.Random;
+
+namespace Ads
+{
+	/// <summary>
+	/// Banner source that shows an in-game cross promotion view, created lazily under the root
+	/// object on first access.
+	/// </summary>
+	public class CrossPromoAds : IAdBannerController, IHaveWeight
+	{
+		private bool                   active;
+		private Game.UI.SectionBanner cashedCrossPromoBannerView;
+		private const  double                   WEIGHT = 30;
+		//-------------------------------------------------
+
+		private SectionBanner crossPromoBannerView {
+			get {
+				if (cashedCrossPromoBannerView == null) {
+
+					cashedCrossPromoBannerView = NGUITools.AddChild(ServiceLocator.RootGameObject, PrefabsManager.LoadPrefab(PrefabsManager.PREFABS_FEATURES.CROSS_PROMO_BANNER_VIEW)).GetComponent<Game.UI.SectionBanner>();
+				}
+
+				return cashedCrossPromoBannerView;
+			}
+		}
+
+		//-------------------------------------------------
+
+		public double Weight {
+			get {
+				// Reading the weight hides the banner as a side effect, and a view without banners
+				// weighs 0 so it is not chosen.
+				HideBanner();
+				return (!crossPromoBannerView.ContainsBanners) ? 0 : WEIGHT;
+			}
+		}
+
+		public AD_TYPE AdsType {
+			get { return AD_TYPE.CROSS_PROMO; }
+		}
+
+		public void ShowBanner()
+		{
+			active = true;
+			crossPromoBannerView.gameObject.SetActive(true);
+		}
+
+		public void HideBanner()
+		{
+			active = false;
+			crossPromoBannerView.gameObject.SetActive(false);
+		}
+
+		public void DestroyAd()
+		{
+			// The cached field keeps the destroyed view, so later calls touch the destroyed object
+			// rather than building a new one.
+			NGUITools.Destroy(crossPromoBannerView.gameObject);
+		}
+
+		public bool isActive()
+		{
+			return active;
+		}
+
+		public void Dispose()
+		{
+			DestroyAd();
+		}
+	}
+}
