@@ -119,6 +119,7 @@ namespace Ads
 			RewardedVideoController = adsAdmob;
 			adsStorageList.Add(adsAdmob);
 			adsStorageList.Add(new CrossPromoAds());
+			adsStorageList.Add(new InApperAdsServer());
 		}
 
 		private void OnLevelWasLoaded(int level)
@@ -191,6 +192,7 @@ namespace Ads
 			}
 
 			StopAllCoroutines();
+			isUpdaterStarted = false;
 		}
 
 		//-------------------------------------------------------------------------------------------------------------
@@ -207,9 +209,10 @@ namespace Ads
 
 		private IEnumerator UpdateBannersVisibilityCorutine()
 		{
+			// The banner just shown stays for the first period; then the sources take turns.
 			while (true) {
-				_UpdateBannerVisibility();
 				yield return new WaitForSeconds(BANNER_REFRESH_TIME);
+				_UpdateBannerVisibility();
 			}
 		}
 
@@ -217,6 +220,7 @@ namespace Ads
 		private void _HideBanner()
 		{
 			StopAllCoroutines();
+			isUpdaterStarted = false;
 
 			Instance._HideBanners();
 		}
@@ -242,6 +246,10 @@ namespace Ads
 
 				Debug.LogFormat("CURRENT BANNER TO SHOW = {0}", adsController.AdsType);
 				adsController.ShowBanner();
+				if (!isUpdaterStarted) {
+					isUpdaterStarted = true;
+					StartCoroutine(UpdateBannersVisibilityCorutine());
+				}
 			}
 		}
 

@@ -102,6 +102,7 @@ namespace DLC.Purchases
         {
             Debug.Log("onMarketPurchaseCancelled " + pvi.ItemId);
             removeLoadintOverlayView();
+            if (OnPurchasedCancel != null) OnPurchasedCancel(pvi.ItemId);
         }
 
         /// <summary>

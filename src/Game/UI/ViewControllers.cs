@@ -1,0 +1,14 @@
+using System;
+using Assets.Scripts.Shared.Engine.UI;
+
+namespace Game.UI
+{
+	public class LoadingOverlayViewController : ViewController
+	{
+	}
+
+	public class StoreViewController : ViewController
+	{
+		public static Action UpdatePackageStateAction;
+	}
+}
