@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Ads;
@@ -113,36 +114,37 @@ public class AdsTests : SceneTest
 		Assert.Empty(Shown(Run("banner")));
 	}
 
+	// Starts the scene again with these string sets in place of the shipped ones.
+	void WithStringSets(Dictionary<string, StringSets> stringSets, Action test)
+	{
+		var shipped = Content.Instance.StringSetsStorage;
+		try {
+			Content.Instance.StringSetsStorage = stringSets;
+			Application.Quit();
+			Program.BuildScene();
+			test();
+		} finally {
+			Content.Instance.StringSetsStorage = shipped;
+		}
+	}
+
 	[Fact]
 	public void WithoutStringSetsTheDefaultServerServes()
 	{
-		var stringSets = Content.Instance.StringSetsStorage;
-		try {
-			Content.Instance.StringSetsStorage = new Dictionary<string, StringSets>();
-			Application.Quit();
-			Program.BuildScene();
-			Assert.Contains("InitPromotionIntegrator(http://ads.example:8083/android, studio_apps, 30000, 0)", Run("banner", "wait 30"));
-		} finally {
-			Content.Instance.StringSetsStorage = stringSets;
-		}
+		WithStringSets(new Dictionary<string, StringSets>(), () =>
+			Assert.Contains("InitPromotionIntegrator(http://ads.example:8083/android, studio_apps, 30000, 0)", Run("banner", "wait 30")));
 	}
 
 	[Fact]
 	public void StringSetWithoutKeysOrWithAnUnparsableWeightIsNeverPicked()
 	{
-		var stringSets = Content.Instance.StringSetsStorage;
-		try {
-			var items = new Dictionary<string, string> { { "weight", "heavy" } };
-			Content.Instance.StringSetsStorage = new Dictionary<string, StringSets> { { "broken", new StringSets { Items = items } } };
-			Application.Quit();
-			Program.BuildScene();
+		var items = new Dictionary<string, string> { { "weight", "heavy" } };
+		WithStringSets(new Dictionary<string, StringSets> { { "broken", new StringSets { Items = items } } }, () => {
 			for (int i = 0; i < 40; i++) {
 				Assert.DoesNotContain(Shown(Run("banner", "hide")).Single(), new[] { "FAKE_SERVER", "CROSS_PROMO" });
 			}
 			Assert.Contains("InitPromotionIntegrator(null, null, 30000", Run("banner", "wait 30"));
-		} finally {
-			Content.Instance.StringSetsStorage = stringSets;
-		}
+		});
 	}
 
 	class Weighted(double weight) : IHaveWeight

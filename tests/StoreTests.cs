@@ -19,6 +19,14 @@ public class StoreTests : SceneTest
 
 	static int Balance(string itemId) => StoreInventory.GetItemBalance(itemId);
 
+	// The content outlives a test, so a test that watches the set's status locks it first.
+	static PictureSet LockedMyImages()
+	{
+		var myImages = Content.GetPictureSetByProductID(MY_IMAGES);
+		myImages.Status = PictureSetStatus.Locked;
+		return myImages;
+	}
+
 	[Fact]
 	public void StoreHoldsTheAssetsFromTheStartAndAnswersQueries()
 	{
@@ -82,8 +90,7 @@ public class StoreTests : SceneTest
 	[Fact]
 	public void PaidNoAdsAndMyImagesBringBonusCoinsAndUnlockTheSet()
 	{
-		var myImages = Content.GetPictureSetByProductID(MY_IMAGES);
-		myImages.Status = PictureSetStatus.Locked;
+		var myImages = LockedMyImages();
 		MarketBilling.PayNextPurchase(NO_ADS);
 		MarketBilling.PayNextPurchase(MY_IMAGES);
 		Run("buy " + NO_ADS, "buy " + MY_IMAGES);
@@ -95,8 +102,7 @@ public class StoreTests : SceneTest
 	[Fact]
 	public void PaidBundleGivesItsContentsAndWaitsForThem()
 	{
-		var myImages = Content.GetPictureSetByProductID(MY_IMAGES);
-		myImages.Status = PictureSetStatus.Locked;
+		var myImages = LockedMyImages();
 		MarketBilling.PayNextPurchase(QUAD);
 		string log = Run("buy " + QUAD);
 		Assert.Equal(new[] { 1, 1, 1 }, new[] { Balance(QUAD), Balance(DOUBLE), Balance(MY_IMAGES) });
@@ -169,8 +175,7 @@ public class StoreTests : SceneTest
 	[Fact]
 	public void GoodBalanceChangeRefreshesItsSet()
 	{
-		var myImages = Content.GetPictureSetByProductID(MY_IMAGES);
-		myImages.Status = PictureSetStatus.Locked;
+		var myImages = LockedMyImages();
 		var changes = new List<(string, int)>();
 		StoreEventHandler.OnGoodBalanceChangedAction = (itemId, balance) => changes.Add((itemId, balance));
 		bool storeViewUpdated = false;
