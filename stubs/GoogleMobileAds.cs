@@ -1,6 +1,6 @@
 // Stand-in for the Google Mobile Ads plug-in (GoogleMobileAds.Api), an ad service that cannot be had here
-// and is not rebuilt: each call is logged, a load fills at once, and a shown rewarded video raises
-// opening, rewarded and closed in turn.
+// and is not rebuilt: each call is logged, a load fills at once, an interstitial loads and shows only once,
+// and a shown rewarded video raises opening, rewarded and closed in turn.
 using System;
 using UnityEngine;
 
@@ -49,15 +49,16 @@ namespace GoogleMobileAds.Api
 
 	public class InterstitialAd(string adUnitId)
 	{
-		bool loaded;
+		bool loaded, used;
 
-		public void LoadAd(AdRequest request) => Log(true, "loaded");
+		public void LoadAd(AdRequest request) => Log(!used, used ? "not loaded: already used" : "loaded");
 		public bool IsLoaded() => loaded;
 		public void Show() => Log(false, "shown");
 		public void Destroy() => Log(false, "destroyed");
 
 		void Log(bool loadedNow, string what)
 		{
+			used |= !loadedNow;
 			loaded = loadedNow;
 			Debug.Log("AdMob interstitial " + adUnitId + " " + what);
 		}

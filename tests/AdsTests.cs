@@ -47,6 +47,10 @@ public class AdsTests : SceneTest
 	[Fact]
 	public void DroppedSourceLeavesTheRotationAndDestroyDisposesEverySource()
 	{
+		// Disposed while the cross promotion shows, the sources let the next banner show; a drop after
+		// the rotation's last turn leaves it going.
+		Assert.Equal("CROSS_PROMO", Shown(Run("banner", "wait 30", "wait 30", "wait 30", "wait 30", "dispose")).Last());
+		Assert.Single(Shown(Run("banner", "hide")));
 		string log = Run("banner", "drop");
 		string dropped = log.Split("dropping ")[1].Split('\n')[0].Trim();
 		Assert.Equal(2, Shown(log).Length);
@@ -63,11 +67,15 @@ public class AdsTests : SceneTest
 	[Fact]
 	public void InterstitialShowsAndTheNextOneLoads()
 	{
-		string log = Run("interstitial");
-		Assert.Contains(Constants.ADMOB_INTERSTITIAL_ADUNIT_ID + " shown", log);
+		string log = Run("interstitial", "interstitial");
+		Assert.Equal(2, log.Split(Constants.ADMOB_INTERSTITIAL_ADUNIT_ID + " shown").Length - 1);
 		Assert.True(AdsManager.IsFullscreenLoaded());
-		StoreInventory.GiveItem(GoodOldPuzzlesStore.NO_ADS_ID, 1);
-		Assert.DoesNotContain("shown", Run("interstitial"));
+		AdsManager.GiveNoAdsItemToUser();
+		log = Run("interstitial");
+		Assert.Contains("interstitial loaded: False", log);
+		Assert.DoesNotContain("shown", log);
+		MarketBilling.Refund(GoodOldPuzzlesStore.NO_ADS_ID);
+		Assert.Contains(" shown", Run("interstitial"));
 	}
 
 	[Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using Ads.Fullscreens;
 using Ads.RewardedVideo;
 using DLC;
@@ -270,6 +271,10 @@ namespace Ads
 		{
 			if (Instance != null) {
 				Instance.adsStorageList.Remove(bannerController);
+				// The turn goes back to the first source when the shorter list ends before it.
+				if (Instance.activeBannerIndex >= Instance.adsStorageList.Count) {
+					Instance.activeBannerIndex = 0;
+				}
 				Instance._HideBanner();
 				Instance._ShowBanner();
 			}
@@ -390,7 +395,7 @@ namespace Ads
 				}
 
 				if (stringSets.Items.ContainsKey("weight")) {
-					Double.TryParse(stringSets.Items["weight"], out Weight);
+					Double.TryParse(stringSets.Items["weight"], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out Weight);
 				}
 			}
 		}

@@ -55,8 +55,8 @@ namespace Ads
 
 		public void DestroyAd()
 		{
-			// The cached field keeps the destroyed view, so later calls touch the destroyed object
-			// rather than building a new one.
+			// A destroyed view compares equal to null, so the next access builds a new one.
+			active = false;
 			NGUITools.Destroy(crossPromoBannerView.gameObject);
 		}
 

@@ -76,8 +76,7 @@ namespace Ads {
 
 		public bool IsFullScreenLoaded()
 		{
-			// Throws if no interstitial was ever requested.
-			return interstitial.IsLoaded();
+			return interstitial != null && interstitial.IsLoaded();
 		}
 
 		public void RequestInterstitial()
@@ -128,7 +127,9 @@ namespace Ads {
 		{
 			if (interstitial != null && interstitial.IsLoaded()) {
 				interstitial.Show();
-				// Loads the next interstitial right after showing so one is ready next time.
+				// An interstitial shows once: the used one is destroyed and a new one is loaded right
+				// after showing so one is ready next time.
+				DestroyInterstitial();
 				RequestInterstitial();
 			}
 		}
@@ -138,6 +139,7 @@ namespace Ads {
 		{
 			if (interstitial != null) {
 				interstitial.Destroy();
+				interstitial = null;
 			}
 		}
 

@@ -12,6 +12,8 @@ namespace Ads
 		private static AndroidJavaObject promotionServerIntegrator =
 			new AndroidJavaObject("com.cookiebringer.adsintegrator.integrator.PromotionIntegratorToUnity", AndroidActivity.getCurrentActivity());
 
+		private static WebBasedAdsServer shownServer;
+
 		private bool   active;
 		private int    _retention;
 		private double WEIGHT        = 20;
@@ -59,11 +61,18 @@ namespace Ads
 			HideBanner();
 			InitServer();
 			active = true;
+			shownServer = this;
 			promotionServerIntegrator.Call("ShowBanner");
 		}
 
 		public void HideBanner()
 		{
+			// The shared integrator hides whichever source's banner it shows, so that source is
+			// no longer active either.
+			if (shownServer != null) {
+				shownServer.active = false;
+			}
+			shownServer = null;
 			active = false;
 			promotionServerIntegrator.Call("HideBanner");
 		}
