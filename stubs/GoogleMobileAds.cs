@@ -34,8 +34,6 @@ namespace GoogleMobileAds.Api
 
 	public class Reward : EventArgs
 	{
-		public string Type;
-		public double Amount;
 	}
 
 	public class BannerView(string adUnitId, AdSize adSize, AdPosition position)
@@ -84,7 +82,7 @@ namespace GoogleMobileAds.Api
 			loaded = false;
 			Debug.Log("AdMob rewarded video shown");
 			OnAdOpening?.Invoke(this, EventArgs.Empty);
-			OnAdRewarded?.Invoke(this, new Reward { Type = "coins", Amount = 1 });
+			OnAdRewarded?.Invoke(this, new Reward());
 			OnAdClosed?.Invoke(this, EventArgs.Empty);
 		}
 	}

@@ -11,7 +11,7 @@ namespace Ads {
 	public class ManagerAdMob : IAdBannerController, Fullscreens.IAdFullscreenController, RewardedVideo.IAdRewardedVideoController, IHaveWeight
 	{
 		private const           double                 WEIGHT              = 50;
-		private Action<bool>   OnAdRewarded        = (sucsess) => {};
+		private Action<bool>   OnAdRewarded        = (success) => {};
 		//-----------------------
 		private        bool            active;
 		private        InterstitialAd         interstitial;
@@ -65,7 +65,7 @@ namespace Ads {
 
 		public void ResetRewardVideoCallback()
 		{
-			OnAdRewarded = (sucsess) => {};
+			OnAdRewarded = (success) => {};
 		}
 
 		public bool IsRewardVideoLoaded()
@@ -100,14 +100,12 @@ namespace Ads {
 				this.OnAdRewarded = OnAdRewarded;
 				rewardBasedVideo.Show();
 			} else {
-				OnAdRewarded = (sucsess) => {};
+				OnAdRewarded = (success) => {};
 			}
 		}
 
 		private void HandleRewardBasedVideoRewarded(object sender, Reward args)
 		{
-			string type = args.Type;
-			double amount = args.Amount;
 			OnAdRewarded(true);
 			ResetRewardVideoCallback();
 		}
