@@ -200,12 +200,12 @@ namespace DLC.Purchases
 
         public static bool IsMyImagesPurchased()
         {
-            return isItemPurchased(GoodOldPuzzlesStore.MY_IMAGES_ID);
+            return isItemPurchased(MY_IMAGES_ID);
         }
 
         public static bool IsNoAdsPurchased()
         {
-            return isItemPurchased(GoodOldPuzzlesStore.NO_ADS_ID);
+            return isItemPurchased(NO_ADS_ID);
         }
 
         /// <summary>
@@ -350,7 +350,7 @@ namespace DLC.Purchases
             "MyImages",                                             // name
             "MyImages Picture Set",                               // description
             MY_IMAGES_ID,                                  // product id
-            new PurchaseWithMarket("pokemon.puzzles.feature.myimages", 4.99)
+            new PurchaseWithMarket(MY_IMAGES_ID, 4.99)
             );
 
         /** PowerUps **/
@@ -367,7 +367,7 @@ namespace DLC.Purchases
             "No Ads",                                                     // name
             "No More Ads!",                                               // description
             NO_ADS_ID,                                 // product id
-            new PurchaseWithMarket("pokemon.puzzles.feature.noads", 6.99)
+            new PurchaseWithMarket(NO_ADS_ID, 6.99)
             );
 
         /** PowerUps **/
