@@ -76,8 +76,7 @@ namespace Ads
 
 		private bool AnyAdsActive {
 			get {
-				var item = adsStorageList.Find(item1 => item1.isActive());
-				return item != null;
+				return adsStorageList.Find(item => item.isActive()) != null;
 			}
 		}
 
@@ -137,11 +136,11 @@ namespace Ads
 				item.Dispose();
 			}
 
-			if ((fullscreenController != null)) {
+			if (fullscreenController != null) {
 				fullscreenController.Dispose();
 			}
 
-			if ((RewardedVideoController) != null) {
+			if (RewardedVideoController != null) {
 				RewardedVideoController.Dispose();
 			}
 		}
@@ -181,7 +180,7 @@ namespace Ads
 
 		private void _DestroyBannerUpdater()
 		{
-			if ((fullscreenController != null)) {
+			if (fullscreenController != null) {
 				fullscreenController.DestroyInterstitial();
 			}
 			// Order matters: the interstitial goes first, then banners are hidden before their ads
