@@ -11,18 +11,18 @@ namespace Ads
 	public class CrossPromoAds : IAdBannerController, IHaveWeight
 	{
 		private bool                   active;
-		private Game.UI.SectionBanner cashedCrossPromoBannerView;
+		private SectionBanner          cachedCrossPromoBannerView;
 		private const  double                   WEIGHT = 30;
 		//-------------------------------------------------
 
 		private SectionBanner crossPromoBannerView {
 			get {
-				if (cashedCrossPromoBannerView == null) {
+				if (cachedCrossPromoBannerView == null) {
 
-					cashedCrossPromoBannerView = NGUITools.AddChild(ServiceLocator.RootGameObject, PrefabsManager.LoadPrefab(PrefabsManager.PREFABS_FEATURES.CROSS_PROMO_BANNER_VIEW)).GetComponent<Game.UI.SectionBanner>();
+					cachedCrossPromoBannerView = NGUITools.AddChild(ServiceLocator.RootGameObject, PrefabsManager.LoadPrefab(PrefabsManager.PREFABS_FEATURES.CROSS_PROMO_BANNER_VIEW)).GetComponent<SectionBanner>();
 				}
 
-				return cashedCrossPromoBannerView;
+				return cachedCrossPromoBannerView;
 			}
 		}
 

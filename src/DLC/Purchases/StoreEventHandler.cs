@@ -75,7 +75,7 @@ namespace DLC.Purchases
         /// Pops only when the overlay is on top, so calling it twice, or after the user navigated
         /// away, leaves other screens alone.
         /// </summary>
-        static void removeLoadintOverlayView()
+        static void removeLoadingOverlayView()
         {
             if (NavigationController.TopViewController is LoadingOverlayViewController)
                 NavigationController.PopViewController();
@@ -89,19 +89,19 @@ namespace DLC.Purchases
         public void onUnexpectedStoreError(int errorCode)
         {
             SoomlaUtils.LogError("StoreEventHandler", "error with code: " +  errorCode);
-            removeLoadintOverlayView();
+            removeLoadingOverlayView();
         }
 
         public void onMarketPurchase(PurchasableVirtualItem pvi, string payload, Dictionary<string, string> extra)
         {
             Debug.Log("onMarketPurchase " + pvi.ItemId);
-            removeLoadintOverlayView();
+            removeLoadingOverlayView();
         }
 
         public void onMarketPurchaseCancelled(PurchasableVirtualItem pvi)
         {
             Debug.Log("onMarketPurchaseCancelled " + pvi.ItemId);
-            removeLoadintOverlayView();
+            removeLoadingOverlayView();
             if (OnPurchasedCancel != null) OnPurchasedCancel(pvi.ItemId);
         }
 
@@ -113,7 +113,7 @@ namespace DLC.Purchases
         {
             Debug.Log("onMarketRefund " + pvi.ItemId);
             StoreInventory.TakeItem(pvi.ItemId, 1);
-            removeLoadintOverlayView();
+            removeLoadingOverlayView();
         }
 
         /// <summary>
@@ -135,7 +135,7 @@ namespace DLC.Purchases
                 _purchaseItem(pvi, false, true);
             }else _purchaseItem(pvi, true);
             Statistics.TrackPurchaseEvent(pvi);
-            removeLoadintOverlayView();
+            removeLoadingOverlayView();
             if (OnItemPurchased != null) OnItemPurchased(pvi.ItemId);
         }
 
