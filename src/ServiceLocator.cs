@@ -22,8 +22,8 @@ public class ServiceLocator : MonoBehaviour
 		instance = this;
 		// Seconds since the epoch in local time, as WebBasedAdsServer counts retention from it.
 		if (SettingsManager.GetInt("first_run") == 0) {
-			var elapsedTicks = DateTime.Now - new DateTime(1970, 1, 1, 0, 0, 0, 0).ToLocalTime();
-			SettingsManager.SetInt("first_run", Mathf.FloorToInt((float) elapsedTicks.TotalSeconds));
+			var elapsedTime = DateTime.Now - new DateTime(1970, 1, 1, 0, 0, 0, 0).ToLocalTime();
+			SettingsManager.SetInt("first_run", Mathf.FloorToInt((float) elapsedTime.TotalSeconds));
 		}
 		// The handler stays subscribed to the store for good, so only one is ever made.
 		if (storeEventHandler == null) {

@@ -16,13 +16,13 @@ namespace Ads
 
 		private bool   active;
 		private int    _retention;
-		private double WEIGHT        = 20;
+		private double weight        = 20;
 		private string ServerUrl     = string.Empty;
 		private string SlotId        = string.Empty;
 		private int    RefreshTime   = 30000;
 		//-------------------------------------------------
 
-		double IHaveWeight.Weight => WEIGHT;
+		double IHaveWeight.Weight => weight;
 
 		//-------------------------------------------------
 
@@ -33,15 +33,15 @@ namespace Ads
 		//-------------------------------------------------
 		public WebBasedAdsServer(string ServerUrl, string SlotId, int RefreshTime, double Weight)
 		{
-			WEIGHT          = Weight;
+			weight          = Weight;
 			this.ServerUrl  = ServerUrl;
 			this.SlotId     = SlotId;
 			this.RefreshTime = RefreshTime;
 
 			// Seconds since the Unix epoch in local time, compared with the stored first-run
 			// seconds.
-			var elapsedTicks     = System.DateTime.Now - new System.DateTime(1970, 1, 1, 0, 0, 0, 0).ToLocalTime();
-			var elapsedSeconds   = Mathf.FloorToInt((float) elapsedTicks.TotalSeconds);
+			var elapsedTime      = System.DateTime.Now - new System.DateTime(1970, 1, 1, 0, 0, 0, 0).ToLocalTime();
+			var elapsedSeconds   = Mathf.FloorToInt((float) elapsedTime.TotalSeconds);
 			// Whole days since first run, e.g. 200000 seconds later gives 2.
 			_retention    = Mathf.FloorToInt((elapsedSeconds - SettingsManager.GetInt("first_run")) / 60 / 60 / 24);
 		}
