@@ -63,9 +63,9 @@ public class FlurryReporter : MonoBehaviour
 	/// </summary>
 	public void LogEvent(object[] customEvent)
 	{
-        string message = customEvent[0] as string;
+        string eventName = customEvent[0] as string;
         Dictionary<string, string> Params = customEvent[1] as Dictionary<string, string>;
 
-        FlurryAnalytics.logEvent(message, Params);
+        FlurryAnalytics.logEvent(eventName, Params);
     }
 }
